@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Lan
+{
+    public partial class App : Application
+    {
+    }
+}
