@@ -167,11 +167,12 @@ namespace Lan
                 if (Directory.Exists(PathToGame + DirectoryNameGame))
                 {
                     BPlay.Content = "Update";
-                    // Each branch removes the other two handlers before adding its own, so BPlay
+                    // Each branch removes all three handlers before adding its own, so BPlay
                     // has exactly one Click handler. Removing a handler that isn't attached does
                     // nothing.
                     BPlay.Click -= Play;
                     BPlay.Click -= DonwloadButton;
+                    BPlay.Click -= UpdateButton;
                     BPlay.Click += UpdateButton;
                 }
                 else
@@ -180,6 +181,7 @@ namespace Lan
                     BReset.IsEnabled = false;
                     BPlay.Click -= Play;
                     BPlay.Click -= UpdateButton;
+                    BPlay.Click -= DonwloadButton;
                     BPlay.Click += DonwloadButton;
                 }
                 
@@ -190,6 +192,7 @@ namespace Lan
                 BPlay.Content = "Play";
                 BPlay.Click -= DonwloadButton;
                 BPlay.Click -= UpdateButton;
+                BPlay.Click -= Play;
                 BPlay.Click += Play;
             }
         }
