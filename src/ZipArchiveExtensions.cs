@@ -30,6 +30,8 @@ namespace Lan
                         Directory.CreateDirectory(Path.GetDirectoryName(completeFileName));
                         continue;
                     }
+                    // A file's folder need not have an entry of its own, so it is made here.
+                    Directory.CreateDirectory(Path.GetDirectoryName(completeFileName));
                     file.ExtractToFile(completeFileName, true);
                 }
                 catch
