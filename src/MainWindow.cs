@@ -81,7 +81,7 @@ namespace Lan
                 options.FetchOptions.CredentialsProvider = new CredentialsHandler((url, usernameFromUrl, types) => new UsernamePasswordCredentials());
                 Signature signature = new Signature(new Identity("Brasalin", "launcher@mail.example"), DateTimeOffset.Now);
                 Commands.Pull(repo, signature, options);
-                ChangeRegedit(path);
+                ChangeRegedit(PathToGame);
             }
         }
         /// <summary>
@@ -118,27 +118,33 @@ namespace Lan
                 //Адрес файла
                 HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(LinkVersionFile);
 
-                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse())
+                // An error status, a timeout or an unreachable host throws here, and ServerVersion
+                // then stays "Error".
+                try
                 {
-                    if (myHttpWebResponse.StatusCode == HttpStatusCode.OK) //если доступен (код = 200)
+                    using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse())
                     {
-                        //"Получаем" строку (через риадер и стрим) = получаем строку из файла
-                        Stream receiveStream = myHttpWebResponse.GetResponseStream();
-                        StreamReader readStream = null;
-                        if (myHttpWebResponse.CharacterSet == null)
+                        if (myHttpWebResponse.StatusCode == HttpStatusCode.OK) //если доступен (код = 200)
                         {
-                            readStream = new StreamReader(receiveStream);
+                            //"Получаем" строку (через риадер и стрим) = получаем строку из файла
+                            Stream receiveStream = myHttpWebResponse.GetResponseStream();
+                            StreamReader readStream = null;
+                            if (myHttpWebResponse.CharacterSet == null)
+                            {
+                                readStream = new StreamReader(receiveStream);
+                            }
+                            else
+                            {
+                                readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
+                            }
+                            //Таки получаем версию с сервера
+                            string newversion = readStream.ReadToEnd();
+                            ServerVersion = newversion;
+                            readStream.Close();
                         }
-                        else
-                        {
-                            readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
-                        }
-                        //Таки получаем версию с сервера
-                        string newversion = readStream.ReadToEnd();
-                        ServerVersion = newversion;
-                        readStream.Close();
                     }
                 }
+                catch (WebException) { }
             }
             else System.Windows.MessageBox.Show("Нет доступа к интернету!");
         }    
@@ -161,8 +167,8 @@ namespace Lan
             PathLabel.Text = PathToGame;
 
             // The choice between Download and Update depends only on whether the game folder
-            // exists.
-            if (Version != ServerVersion && ServerVersion != "Error")
+            // exists. A missing game folder is never offered as Play.
+            if ((Version != ServerVersion || !Directory.Exists(PathToGame + DirectoryNameGame)) && ServerVersion != "Error")
             {
                 if (Directory.Exists(PathToGame + DirectoryNameGame))
                 {
@@ -200,13 +206,18 @@ namespace Lan
         {
             // CreateSubKey opens HKCU\HoAERPublic, or creates it if missing. A null argument
             // leaves that value untouched.
-            Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"HoAERPublic");
-            if (path != null) registrykey.SetValue("path", path);
-            if (version != null) registrykey.SetValue("version", version);
+            using (Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"HoAERPublic"))
+            {
+                if (path != null) registrykey.SetValue("path", path);
+                if (version != null) registrykey.SetValue("version", version);
+            }
         }
         private string[] GetRegedit()
         {
-            return new string[] { Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"HoAERPublic")?.GetValue("version")?.ToString(), Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"HoAERPublic")?.GetValue("path")?.ToString() };
+            using (Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"HoAERPublic"))
+            {
+                return new string[] { registrykey?.GetValue("version")?.ToString(), registrykey?.GetValue("path")?.ToString() };
+            }
         }
         
         /// <summary>
@@ -233,7 +244,23 @@ namespace Lan
             }
         }
         /// <summary>
-        /// The buttons stay disabled until ChangeProgress sees a finished checkout.
+        /// Runs inside Task.Run when a download or update fails: shows the error, gives the buttons
+        /// back and sets BPlay from the game folder as it now is.
+        /// </summary>
+        private void ShowFailure(Exception exp)
+        {
+            Dispatcher.Invoke(() =>
+            {
+                System.Windows.Forms.MessageBox.Show(exp.ToString());
+                BPlay.IsEnabled = true;
+                BReset.IsEnabled = true;
+                BBrowse.IsEnabled = true;
+                CheckLocalGame(PathToGame);
+            });
+        }
+        /// <summary>
+        /// The buttons stay disabled until ChangeProgress sees a finished checkout, or until
+        /// ShowFailure reports a failed one.
         /// </summary>
         public async void DonwloadButton(object sender, RoutedEventArgs e)
         {
@@ -249,6 +276,7 @@ namespace Lan
                 catch (Exception exp)
                 {
                      if (exp is LockedFileException) { }
+                     ShowFailure(exp);
                 }
               
 
@@ -270,7 +298,7 @@ namespace Lan
                     Update(PathToGame + DirectoryNameGame);
                     Reset(PathToGame + DirectoryNameGame);
                 }
-                catch(Exception exp) { if (exp is LibGit2SharpException) { DeleteDirectory(PathToGame + DirectoryNameGame); try { Download(PathToGame + DirectoryNameGame); } catch { } } }
+                catch(Exception exp) { if (exp is LibGit2SharpException) { try { DeleteDirectory(PathToGame + DirectoryNameGame); Download(PathToGame + DirectoryNameGame); } catch (Exception downloadExp) { ShowFailure(downloadExp); } } else ShowFailure(exp); }
 
             });
             
@@ -278,10 +306,12 @@ namespace Lan
         public void ResetButton(object sender, RoutedEventArgs e)
         {
             // This handler already runs on the UI thread, so Reset and its progress callbacks run
-            // inline and the window waits until the reset finishes.
+            // inline and the window waits until the reset finishes. A folder that holds no game
+            // repository throws, and the error is shown.
             Dispatcher.Invoke(() =>
             {
-               Reset(PathToGame + DirectoryNameGame);
+               try { Reset(PathToGame + DirectoryNameGame); }
+               catch (Exception exp) { System.Windows.Forms.MessageBox.Show(exp.ToString()); }
             });     
         }
         public static void DeleteDirectory(string target_dir)

@@ -36,9 +36,9 @@ namespace Lan
                 Console.WriteLine(Path.GetDirectoryName(PathToLauncher));
                 Console.WriteLine(ExeLauncher);
                 Console.WriteLine(Path.GetFileNameWithoutExtension(ExeLauncher));
-                // The button is enabled only when online and the versions differ as strings.
-                // Otherwise it keeps the disabled state set above.
-                if (Version != ServerVersion)
+                // The button is enabled only when online, the version file was read and the
+                // versions differ as strings. Otherwise it keeps the disabled state set above.
+                if (Version != ServerVersion && ServerVersion != "Error")
                 {
                     button.IsEnabled = true;
                     button.Click += UpdateButton;
@@ -71,31 +71,36 @@ namespace Lan
             //Адрес файла
             HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(LinkVersionFile);
 
-            using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse())
+            // An error status, a timeout or an unreachable host throws here, and ServerVersion
+            // then stays "Error".
+            try
             {
-                if (myHttpWebResponse.StatusCode == HttpStatusCode.OK) //если доступен (код = 200)
+                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse())
                 {
-                    //"Получаем" строку (через риадер и стрим) = получаем строку из файла
-                    Stream receiveStream = myHttpWebResponse.GetResponseStream();
-                    StreamReader readStream = null;
-                    // With no charset in the response, StreamReader falls back to UTF-8 with
-                    // byte-order-mark detection.
-                    if (myHttpWebResponse.CharacterSet == null)
+                    if (myHttpWebResponse.StatusCode == HttpStatusCode.OK) //если доступен (код = 200)
                     {
-                        readStream = new StreamReader(receiveStream);
+                        //"Получаем" строку (через риадер и стрим) = получаем строку из файла
+                        Stream receiveStream = myHttpWebResponse.GetResponseStream();
+                        StreamReader readStream = null;
+                        // With no charset in the response, StreamReader falls back to UTF-8 with
+                        // byte-order-mark detection.
+                        if (myHttpWebResponse.CharacterSet == null)
+                        {
+                            readStream = new StreamReader(receiveStream);
+                        }
+                        else
+                        {
+                            readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
+                        }
+                        //Таки получаем версию с сервера
+                        string newversion = readStream.ReadToEnd();
+                        // A newline or spaces around the version text are trimmed off.
+                        ServerVersion = newversion.Trim();
+                        readStream.Close();
                     }
-                    else
-                    {
-                        readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
-                    }
-                    //Таки получаем версию с сервера
-                    string newversion = readStream.ReadToEnd();
-                    // The whole body is taken verbatim. Anything around the version text, such as
-                    // a newline, becomes part of ServerVersion.
-                    ServerVersion = newversion;
-                    readStream.Close();
                 }
             }
+            catch (WebException) { }
         }
     }
 }
