@@ -31,7 +31,7 @@ namespace Lan
             button.IsEnabled = false;
             if (Internet.OK())
             {
-                CheckServerGame();
+                CheckServerLauncher();
 
                 Console.WriteLine(Path.GetDirectoryName(PathToLauncher));
                 Console.WriteLine(ExeLauncher);
@@ -61,7 +61,7 @@ namespace Lan
                 MessageBox.Show(exp.ToString());
             }
         }
-        private void CheckServerGame()
+        private void CheckServerLauncher()
         {
             //C# предложил
             ServicePointManager.Expect100Continue = true;
