@@ -138,8 +138,7 @@ namespace Lan
                                 readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
                             }
                             //Таки получаем версию с сервера
-                            string newversion = readStream.ReadToEnd();
-                            ServerVersion = newversion;
+                            ServerVersion = readStream.ReadToEnd();
                             readStream.Close();
                         }
                     }

@@ -93,9 +93,8 @@ namespace Lan
                             readStream = new StreamReader(receiveStream, System.Text.Encoding.GetEncoding(myHttpWebResponse.CharacterSet));
                         }
                         //Таки получаем версию с сервера
-                        string newversion = readStream.ReadToEnd();
                         // A newline or spaces around the version text are trimmed off.
-                        ServerVersion = newversion.Trim();
+                        ServerVersion = readStream.ReadToEnd().Trim();
                         readStream.Close();
                     }
                 }
