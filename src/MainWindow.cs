@@ -55,7 +55,7 @@ namespace Lan
         {
             using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                var path = dialog.ShowDialog();
+                dialog.ShowDialog();
                 // Cancel leaves SelectedPath empty, so nothing changes. Passing a non-null path
                 // makes CheckLocalGame skip the registry, so the stored path does not overwrite
                 // the choice.
